@@ -37,11 +37,10 @@ public class MainFormTests : IDisposable
             Application.DoEvents();
     }
 
-    MainForm Shown()
+    void Shown()
     {
         form.Show();
         Pump(() => input.Reads > 0);
-        return form;
     }
 
     void Send(string message)
